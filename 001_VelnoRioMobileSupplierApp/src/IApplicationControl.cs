@@ -1,0 +1,11 @@
+namespace VelnoRio.Mobile.SupplierApp
+{
+    /// <summary>
+    /// Platform hook to exit the application.
+    /// </summary>
+    public interface IApplicationControl
+    {
+        // Exits the application
+        void Exit();
+    }
+}

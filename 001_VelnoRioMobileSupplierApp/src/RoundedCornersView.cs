@@ -1,0 +1,21 @@
+using Xamarin.Forms;
+
+namespace VelnoRio.Mobile.SupplierApp
+{
+    public class RoundedCornersView : ContentView
+    {
+        /// <summary>
+        /// Defaults to 5, and the value is read back as a float.
+        /// </summary>
+        public static readonly BindableProperty CornerRaidusProperty =
+            BindableProperty.Create("CornerRadius", typeof(float), typeof(ContentView), 5f, BindingMode.OneWay);
+
+        public RoundedCornersView() { }
+
+        public float CornerRadius
+        {
+            get { return (float)GetValue(CornerRaidusProperty); }
+            set { SetValue(CornerRaidusProperty, value); }
+        }
+    }
+}

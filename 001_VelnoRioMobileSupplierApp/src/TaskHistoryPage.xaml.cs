@@ -1,0 +1,21 @@
+using Microsoft.AppCenter.Analytics;
+using Microsoft.AppCenter.Crashes;
+using VelnoRio.Mobile.SupplierApp.Model;
+using VelnoRio.Mobile.SupplierApp.PageModels.TaskHistory;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace VelnoRio.Mobile.SupplierApp
+{
+#pragma warning disable XF0006 // Experimental Warning
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TaskHistoryPage : ContentPage
+    {
+        public TaskHistoryPage()
+        {
+            // Builds the compiled XAML; History, Refresh, IsBusy and InitialItem bindings resolve
+            // only after BindingContext is set.
+            InitializeComponent();
+        }
+    }
+}
