@@ -86,7 +86,7 @@ namespace VelnoRio.Mobile.SupplierApp
 
             FreshIOC.Container.Register<ServiceAgent, ServiceAgent>().AsSingleton();
             FreshIOC.Container.Register<TaskService, TaskService>().AsSingleton();
-            FreshIOC.Container.Register<ArchivedTaskService, ArchivedTaskService>().AsSingleton();
+            FreshIOC.Container.Register<TaskService, TaskService>().AsSingleton();
 
             FreshIOC.Container.Register<EventNoteDataHelper, EventNoteDataHelper>().AsSingleton();
             FreshIOC.Container.Register<EventNoteService, EventNoteService>().AsSingleton();
@@ -95,7 +95,7 @@ namespace VelnoRio.Mobile.SupplierApp
 
         private void SetupCulture()
         {
-            Resources.Culture = FreshIOC.Container.Resolve<ICultureProvider>().GetCurrentCultureInfo();
+            SupplierApp.Resources.Culture = FreshIOC.Container.Resolve<ICultureProvider>().GetCurrentCultureInfo();
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using VelnoRio.Model.NoteData;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

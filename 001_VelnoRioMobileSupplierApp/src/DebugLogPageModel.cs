@@ -102,7 +102,7 @@ namespace VelnoRio.Mobile.SupplierApp
                 }
             }
         }
-        private async Task Reload()
+        private async System.Threading.Tasks.Task Reload()
         {
             await DebugLog.LoadLogAsync();
             // Newest entries first.

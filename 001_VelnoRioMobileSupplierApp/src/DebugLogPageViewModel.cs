@@ -30,13 +30,13 @@ namespace VelnoRio.Mobile.SupplierApp
 
         public IEnumerable<LogEntry> Log { get; private set; }
 
-        public async Task LoadLogAsync()
+        public async System.Threading.Tasks.Task LoadLogAsync()
         {
             // Passes null as the selection argument and replaces Log with whatever comes back.
             Log = await _dataAccessManager.SelectObjectAsync<LogEntry>(null);
         }
 
-        public async Task ClearLogAsync()
+        public async System.Threading.Tasks.Task ClearLogAsync()
         {
             await _dataAccessManager.ClearAsync<LogEntry>(_cancellationToken);
         }

@@ -1,4 +1,3 @@
-using VelnoRio.Mobile.SupplierApp.Models;
 
 namespace VelnoRio.Mobile.SupplierApp
 {

@@ -1,11 +1,9 @@
-using VelnoRio.Model.NoteData;
 using FreshMvvm;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace VelnoRio.Mobile.SupplierApp
 {
-	[XamlFilePath("Pages/EventNote/EventNotePage.xaml")]
 	public partial class EventNotePage : ContentPage
 	{
 		public EventNotePage()

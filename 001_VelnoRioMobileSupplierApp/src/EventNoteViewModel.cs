@@ -1,5 +1,4 @@
 using System.Collections.ObjectModel;
-using VelnoRio.Mobile.SupplierApp.Models;
 using System.Threading.Tasks;
 using System.Collections.Generic;
 using VelnoRio.Mobile.SupplierApp.Services;
@@ -46,7 +45,7 @@ namespace VelnoRio.Mobile.SupplierApp
             return EventNoteImages.IndexOf(eventNoteImage);
         }
 
-        public async Task LoadPictures(EventNoteDataHelper dataHelper)
+        public async System.Threading.Tasks.Task LoadPictures(EventNoteDataHelper dataHelper)
         {
             // Clears first so that calling this again does not duplicate images.
             EventNoteImages.Clear();

@@ -28,7 +28,7 @@ namespace VelnoRio.Mobile.SupplierApp
         /// <summary>
         /// Replaces the pictures with those of the given property and returns to the first one.
         /// </summary>
-        internal async Task LoadPropertyImages(DataAccessManager dataAccessManager, Guid value)
+        internal async System.Threading.Tasks.Task LoadPropertyImages(DataAccessManager dataAccessManager, Guid value)
         {
             // The list is cleared before the await, so the gallery shows empty while the fetch
             // runs.

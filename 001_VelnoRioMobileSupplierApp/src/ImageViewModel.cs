@@ -44,7 +44,7 @@ namespace VelnoRio.Mobile.SupplierApp
         {
             // A missing or relative address leaves uri null, and Source is then cleared.
             Uri.TryCreate(Url, UriKind.Absolute, out var uri);
-            Source = uri == null ? null : await Task.Factory.StartNew(() => ImageSource.FromUri(uri));
+            Source = uri == null ? null : await System.Threading.Tasks.Task.Factory.StartNew(() => ImageSource.FromUri(uri));
             this.RaisePropertyChanged("Url");
 
         }

@@ -37,7 +37,7 @@ namespace VelnoRio.Mobile.SupplierApp
             MessagingCenter.Subscribe<ServiceAgent>(this, ServiceAgent.ReloginMessage, async sa => await this.OpenReLoginPage());
         }
 
-        private async Task OpenLoginPage()
+        private async System.Threading.Tasks.Task OpenLoginPage()
         {
             // The login page is pushed only when it is not already on top, so repeated logout or
             // relogin messages cannot stack several login pages.
@@ -52,7 +52,7 @@ namespace VelnoRio.Mobile.SupplierApp
         /// Same as the plain login, but the login page is prefilled with the stored user and
         /// environment so the user only has to enter credentials again.
         /// </summary>
-        private async Task OpenReLoginPage()
+        private async System.Threading.Tasks.Task OpenReLoginPage()
         {
             var navigationStack = this.CurrentPage.Navigation.NavigationStack;
             if (navigationStack == null || navigationStack.Count == 0 || navigationStack[navigationStack.Count - 1].GetType() != typeof(LoginPage))

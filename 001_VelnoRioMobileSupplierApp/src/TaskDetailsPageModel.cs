@@ -1,7 +1,6 @@
 using FreshMvvm;
 using Newtonsoft.Json;
 using VelnoRio.Mobile.SupplierApp.Pages.ArchivedTaskList;
-using VelnoRio.Mobile.SupplierApp.Pages.TaskDetailsMap;
 using VelnoRio.Mobile.SupplierApp.Pages.TaskList;
 using VelnoRio.Mobile.SupplierApp.Services;
 using System;

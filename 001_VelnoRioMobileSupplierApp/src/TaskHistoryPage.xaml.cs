@@ -1,7 +1,5 @@
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using VelnoRio.Mobile.SupplierApp.Model;
-using VelnoRio.Mobile.SupplierApp.PageModels.TaskHistory;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

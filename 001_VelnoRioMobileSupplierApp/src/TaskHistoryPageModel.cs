@@ -88,7 +88,7 @@ namespace VelnoRio.Mobile.SupplierApp
             }
         }
 
-        private async Task Reload()
+        private async System.Threading.Tasks.Task Reload()
         {
             await TaskHistory.LoadHistoryAsync();
 

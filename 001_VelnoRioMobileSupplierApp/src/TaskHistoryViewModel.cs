@@ -30,7 +30,7 @@ namespace VelnoRio.Mobile.SupplierApp
             }
         }  
 
-        public async Task LoadHistoryAsync()
+        public async System.Threading.Tasks.Task LoadHistoryAsync()
         {
             // History stays null until the first load finishes.
             this.History = await this._dataAccessManager.GetChangeLog(_cancellationToken);

@@ -35,7 +35,7 @@ namespace VelnoRio.Mobile.SupplierApp
 
         }
 
-        private async Task GetLocationPermission()
+        private async System.Threading.Tasks.Task GetLocationPermission()
         {
             // The request is only made when location is not already granted, so the user is not
             // prompted again once it has been given.

@@ -35,8 +35,8 @@ namespace VelnoRio.Mobile.SupplierApp
         public string EstimatedTime => this.Task?.EstimatedMinutes != null
             ? string.Format(
                 "{0}:{1:D2}",
-                TimeSpan.FromMinutes(this.Task.EstimatedMinutes.Value).Hours,
-                TimeSpan.FromMinutes(this.Task.EstimatedMinutes.Value).Minutes)
+                TimeSpan.FromMinutes((double)this.Task.EstimatedMinutes.Value).Hours,
+                TimeSpan.FromMinutes((double)this.Task.EstimatedMinutes.Value).Minutes)
             : null;
 
         public string TaskTimeSpan

@@ -46,7 +46,7 @@ namespace VelnoRio.Mobile.SupplierApp.Misc
 
                 if (diff != null)
                 {
-                    diffList.Add(new SynchronizationHistory { ObjectId = prop.HouseRefNo, Description = "UPDATED_PROPERTY", ChangeLog = diff, TimeStamp = DateTime.Now });
+                    diffList.Add(new SynchronizationHistory { ObjectId = prop.HouseRefNo, PropertyRef = prop.HouseRefNo, Description = "UPDATED_PROPERTY", ChangeLog = diff, TimeStamp = DateTime.Now });
                 }
 
             }

@@ -9,7 +9,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
     /// </summary>
     public interface IService
     {
-        Task HandleRequest(CancellationToken token);
-        Task HandleResult(object result, SynchronizationDoneMessageArgs args, CancellationToken token);
+        System.Threading.Tasks.Task HandleRequest(CancellationToken token);
+        System.Threading.Tasks.Task HandleResult(object result, SynchronizationDoneMessageArgs args, CancellationToken token);
     }
 }

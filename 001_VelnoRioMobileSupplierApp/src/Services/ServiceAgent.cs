@@ -16,7 +16,6 @@ using System.Xml.Linq;
 using FreshMvvm;
 using Newtonsoft.Json;
 using VelnoRio.Mobile.SupplierApp.Contracts;
-using VelnoRio.Mobile.SupplierApp.Properties;
 using Xamarin.Forms;
 
 namespace VelnoRio.Mobile.SupplierApp.Services
@@ -109,8 +108,10 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             {
                 var request = GetRequest("api/tasks/PingSilent/", HttpMethod.Get, new KeyValuePair<string, string>());
                 var httpclient = GetClient();
-                httpclient.Timeout = TimeSpan.FromMilliseconds(2000);
-                await httpclient.GetAsync(request.RequestUri).ConfigureAwait(false);
+                // The shared client's Timeout cannot change once it has sent a request, so the
+                // two-second limit is a cancellation instead.
+                using (var timeout = new CancellationTokenSource(TimeSpan.FromMilliseconds(2000)))
+                    await httpclient.GetAsync(request.RequestUri, timeout.Token).ConfigureAwait(false);
                 result = true;
             }
             catch
@@ -661,7 +662,6 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                 // previous version value.
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Accept.Add(contentType);
-                client.Timeout = TimeSpan.FromMilliseconds(100000);
                 return await client.SendAsync(request, cancellationToken);
             }
             catch (Exception ex) when (ex is WebException webException &&
@@ -842,11 +842,12 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             }
             catch (HttpRequestException webException)
             {
-                // The error is routed by the exception message text. Only these exact strings take
-                // the login or offline paths; anything else is reported.
+                // The error is routed by the exception message text. A 401 is found within it, as
+                // the runtimes word the message differently; "500" must match exactly, and
+                // anything else is reported.
                 switch (webException.Message)
                 {
-                    case "401 (Unauthorized)":
+                    case string message when message.Contains("401 (Unauthorized)"):
                         RequestLogin();
                         break;
                     case "500":

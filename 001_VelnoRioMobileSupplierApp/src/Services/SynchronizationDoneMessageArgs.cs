@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using VelnoRio.Mobile.SupplierApp.SQLiteData;
 using Xamarin.Forms;
 
 namespace VelnoRio.Mobile.SupplierApp.Services

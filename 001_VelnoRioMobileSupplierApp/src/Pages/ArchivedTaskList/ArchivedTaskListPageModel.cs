@@ -7,8 +7,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using FreshMvvm;
 using VelnoRio.Mobile.SupplierApp.Extensions;
-using VelnoRio.Mobile.SupplierApp.Pages.UpdateTaskNotes;
-using VelnoRio.Mobile.SupplierApp.Pages.ViewPhotos;
 using VelnoRio.Mobile.SupplierApp.Pages.SharedViewModels;
 using VelnoRio.Mobile.SupplierApp.Services;
 
@@ -30,7 +28,7 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.ArchivedTaskList
         private readonly ICultureProvider cultureProvider;
         private readonly DataAccessManager dataAccessManager;
         private readonly LanguageHelper languageHelper;
-        private readonly ArchivedTaskService service;
+        private readonly TaskService service;
         private bool onChildPageResult;
 
         public const string TaskViewModelUpdatedMessage = "TaskViewModelUpdated";
@@ -45,7 +43,7 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.ArchivedTaskList
                                   DialogService dialogService,
                                   LanguageHelper languageHelper,
                                   ServiceAgent serviceAgent,
-                                  ArchivedTaskService taskService) : base(dialogService, serviceAgent)
+                                  TaskService taskService) : base(dialogService, serviceAgent)
         {
             this.cultureProvider = cultureProvider;
             this.dataAccessManager = dataAccessManager;

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using FreshMvvm;
 
 using VelnoRio.Mobile.SupplierApp.Services;
-using VelnoRio.Mobile.SupplierApp.Messages;
 
 namespace VelnoRio.Mobile.SupplierApp.Pages.SharedViewModels
 {
@@ -15,7 +14,7 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.SharedViewModels
         public abstract void RefreshView();
 
         public ITaskListPageModel(DialogService dialogService, ServiceAgent serviceAgent) => 
-            ((this.dialogService, this.serviceAgent) = (dialogService, serviceAgent));
+            (this.dialogService, this.serviceAgent) = (dialogService, serviceAgent);
 
         /// <summary>
         /// Returns whatever the service reports for the task; no refresh happens here, so callers

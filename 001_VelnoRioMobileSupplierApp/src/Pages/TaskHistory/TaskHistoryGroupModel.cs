@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using VelnoRio.Mobile.SupplierApp.Pages.Settings;
 
 namespace VelnoRio.Mobile.SupplierApp.Pages.TaskHistory
 {

@@ -1,0 +1,12 @@
+namespace VelnoRio.Mobile.SupplierApp.Services
+{
+    public class LoggedInMessageArgs
+    {
+        public LoggedInMessageArgs(PushNotificationType? startupPushNotificationType)
+        {
+            StartupPushNotificationType = startupPushNotificationType;
+        }
+
+        public PushNotificationType? StartupPushNotificationType { get; }
+    }
+}
