@@ -27,6 +27,8 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
 		{
 			base.OnCreate(bundle);
 
+            Xamarin.Forms.Forms.Init(this, bundle);
+            Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this, bundle);
             Xamarin.FormsMaps.Init(this, bundle);
             ((IPushNotifications)new PushNotifications()).RegisterForNotifications();
             SetupPendingSync();

@@ -14,7 +14,7 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
         /// </summary>
         public override bool OnStartJob(JobParameters jobParams)
         {
-            Task.Run(() =>
+            System.Threading.Tasks.Task.Run(() =>
             {
                 (DependencyService.Get<IRequestSync>() as RequestSync).Sync();
                 JobFinished(jobParams, needsReschedule: false);
