@@ -38,9 +38,6 @@ namespace Android.StandIn
             return Phone.Main.Invoke(() => (error == null ? "" : "! " + error + "\n") + Print());
         }
 
-        // The number of the first element whose line contains the text, or 0.
-        public static int Find(string text) => Phone.Main.Invoke(() => Elements().FindIndex(e => e.Line.Contains(text)) + 1);
-
         internal static void Open(object dialog) => Phone.Main.Post(() => Dialogs.Add(dialog));
 
         internal static Page Top() => app?.MainPage == null ? null : app.NavigationProxy.ModalStack.LastOrDefault() ?? app.MainPage;
