@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Forms.Maps: a map that holds its pins (from ItemsSource + ItemTemplate) and its region for a screen to list.
+// Stand-in for Xamarin.Forms.Maps: a map that holds its pins (from ItemsSource + ItemTemplate) for a screen to list.
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,35 +17,6 @@ namespace Xamarin.Forms.Maps
         public double Latitude { get; }
 
         public double Longitude { get; }
-    }
-
-    public struct Distance
-    {
-        Distance(double meters)
-        {
-            Meters = meters;
-        }
-
-        public double Meters { get; }
-
-        public double Kilometers => Meters / 1000;
-
-        public static Distance FromKilometers(double kilometers) => new Distance(kilometers * 1000);
-    }
-
-    public sealed class MapSpan
-    {
-        MapSpan(Position center, Distance radius)
-        {
-            Center = center;
-            Radius = radius;
-        }
-
-        public Position Center { get; }
-
-        public Distance Radius { get; }
-
-        public static MapSpan FromCenterAndRadius(Position center, Distance radius) => new MapSpan(center, radius);
     }
 
     public class Pin : Element
@@ -102,14 +73,6 @@ namespace Xamarin.Forms.Maps
         }
 
         public IList<Pin> Pins { get; } = new ObservableCollection<Pin>();
-
-        public MapSpan VisibleRegion { get; private set; }
-
-        public void MoveToRegion(MapSpan mapSpan)
-        {
-            VisibleRegion = mapSpan;
-            OnPropertyChanged(nameof(VisibleRegion));
-        }
 
         static void OnItemsSourceChanged(BindableObject bindable, object oldValue, object newValue)
         {
