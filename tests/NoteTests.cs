@@ -42,9 +42,17 @@ namespace Tests
 
                 device.Tap("\"Garden care\"");
                 device.Tap("row \"Gutter loose\"");
-                Assert.Contains("entry \"Gutter loose\" (Title)", device.Screen);
+                Assert.Contains("entry \"Gutter loose\" (Title) (disabled)", device.Screen);
+                Assert.StartsWith("! cannot type", device.Type("(Title)", "Gutter fixed"));
                 Assert.Contains("image http://localhost:5081/images/note2_", device.Screen);
                 Assert.DoesNotContain("button \"Done\"", device.Screen);
+
+                device.Run("back");
+                device.Run("back");
+                device.Run("menu");
+                device.Tap("button \"Log off\"");
+                device.Run("answer Yes");
+                Assert.Empty(Directory.GetFiles(Path.Combine(device.DataFolder, "external", "Pictures", "Receipts"), "*", SearchOption.AllDirectories));
             }
         }
 
@@ -60,6 +68,9 @@ namespace Tests
                 device.Tap("\"Cleaning and meter reading\"");
                 device.Tap("button \"Pictures\"");
                 Assert.Contains("image http://localhost:5081/images/house1.png", device.Screen);
+                Assert.Contains("button \"<\" (disabled)", device.Screen);
+                Assert.Contains("image http://localhost:5081/images/house4.png", device.Tap("button \">\""));
+                Assert.Contains("image http://localhost:5081/images/house1.png", device.Tap("button \"<\""));
                 device.Tap("button \"Go to sketch\"");
                 Assert.Contains("image http://localhost:5081/images/sketch1.png", device.Screen);
 

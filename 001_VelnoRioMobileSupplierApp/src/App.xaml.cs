@@ -86,7 +86,6 @@ namespace VelnoRio.Mobile.SupplierApp
 
             FreshIOC.Container.Register<ServiceAgent, ServiceAgent>().AsSingleton();
             FreshIOC.Container.Register<TaskService, TaskService>().AsSingleton();
-            FreshIOC.Container.Register<TaskService, TaskService>().AsSingleton();
 
             FreshIOC.Container.Register<EventNoteDataHelper, EventNoteDataHelper>().AsSingleton();
             FreshIOC.Container.Register<EventNoteService, EventNoteService>().AsSingleton();

@@ -160,7 +160,7 @@ namespace VelnoRio.Mobile.SupplierApp
                     var memoizedimage = new StoreCameraMediaOptions
                     {
                         Directory = "Receipts",
-                        Name = $"{DateTime.UtcNow}.jpg",
+                        Name = FormattableString.Invariant($"{DateTime.UtcNow:yyyyMMdd_HHmmss}.jpg"),
                         SaveToAlbum = false,
                         PhotoSize = PhotoSize.Medium,
                         CompressionQuality = 92

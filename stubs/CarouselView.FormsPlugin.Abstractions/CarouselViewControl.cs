@@ -1,4 +1,5 @@
-// Stand-in for the CarouselView.FormsPlugin carousel: shows the ItemTemplate's content for the item at Position.
+// Stand-in for the CarouselView.FormsPlugin carousel: shows the ItemTemplate's content for the item at Position,
+// with < and > buttons beside it when ShowArrows is set.
 using System.Collections;
 using System.Collections.Specialized;
 using System.Linq;
@@ -27,6 +28,16 @@ namespace CarouselView.FormsPlugin.Abstractions
         object _shownItem;
 
         DataTemplate _shownTemplate;
+
+        readonly Button _back = new Button { Text = "<" };
+
+        readonly Button _next = new Button { Text = ">" };
+
+        public CarouselViewControl()
+        {
+            _back.Clicked += (s, e) => Position--;
+            _next.Clicked += (s, e) => Position++;
+        }
 
         public IEnumerable ItemsSource
         {
@@ -80,6 +91,8 @@ namespace CarouselView.FormsPlugin.Abstractions
         // Rebuilds the content when the item at Position or the template changed.
         void Show()
         {
+            _back.IsEnabled = Position > 0;
+            _next.IsEnabled = Position < (ItemsSource?.Cast<object>().Count() ?? 0) - 1;
             var item = ItemsSource?.Cast<object>().ElementAtOrDefault(Position);
             if (item == _shownItem && ItemTemplate == _shownTemplate)
             {
@@ -93,7 +106,7 @@ namespace CarouselView.FormsPlugin.Abstractions
             {
                 view.BindingContext = item;
             }
-            Content = view;
+            Content = ShowArrows && view != null ? new StackLayout { Orientation = StackOrientation.Horizontal, Children = { _back, view, _next } } : view;
         }
     }
 }

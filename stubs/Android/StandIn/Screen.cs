@@ -331,10 +331,10 @@ namespace Android.StandIn
                     Add($"button{Source(button.Source)}{Disabled(button)}", ((IButtonController)button).SendClicked);
                     return;
                 case Entry entry:
-                    Add($"entry {Q(entry.Text)}{Hint(entry.Placeholder)}", type: t => Type(entry, t, ((IEntryController)entry).SendCompleted));
+                    Add($"entry {Q(entry.Text)}{Hint(entry.Placeholder)}{Disabled(entry)}", type: entry.IsEnabled ? t => Type(entry, t, ((IEntryController)entry).SendCompleted) : null);
                     return;
                 case Editor editor:
-                    Add($"editor {Q(editor.Text)}{Hint(editor.Placeholder)}", type: t => Type(editor, t, ((IEditorController)editor).SendCompleted));
+                    Add($"editor {Q(editor.Text)}{Hint(editor.Placeholder)}{Disabled(editor)}", type: editor.IsEnabled ? t => Type(editor, t, ((IEditorController)editor).SendCompleted) : null);
                     return;
                 case Switch toggle:
                     Add("switch " + (toggle.IsToggled ? "on" : "off"), () => Set(toggle, Switch.IsToggledProperty, !toggle.IsToggled));
