@@ -33,14 +33,14 @@ namespace Tests
                 device.Tap("button \"Done\"");
                 Assert.Contains("row \"Gutter loose\"", device.Screen);
 
-                device.Run("back");
-                device.Run($"pull {device.Number("list")}");
-                var note = JsonNode.Parse(File.ReadAllText(device.ServerData))["EventNotes"].AsArray().Last();
-                Assert.Equal("Gutter loose", (string)note["Title"]);
+                device.Stop();
+                device.Start();
+                var note = JsonNode.Parse(File.ReadAllText(device.ServerData))["EventNotes"].AsArray().Single(n => (string)n["Title"] == "Gutter loose");
                 Assert.Equal(105, (int)note["EventId"]);
                 Assert.Equal(2, note["Images"].AsArray().Count);
 
                 device.Tap("\"Garden care\"");
+                Assert.Single(device.Screen.Split('\n'), l => l.Contains("row \"Gutter loose\""));
                 device.Tap("row \"Gutter loose\"");
                 Assert.Contains("entry \"Gutter loose\" (Title) (disabled)", device.Screen);
                 Assert.StartsWith("! cannot type", device.Type("(Title)", "Gutter fixed"));

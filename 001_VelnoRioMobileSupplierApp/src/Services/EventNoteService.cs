@@ -18,6 +18,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
 
         private readonly ServiceAgent serviceAgent;
         private readonly EventNoteDataHelper eventNoteDataHelper;
+        private readonly SemaphoreSlim semaphore = new SemaphoreSlim(1, 1);
 
         public EventNoteService(ServiceAgent serviceAgent, EventNoteDataHelper eventNoteDataHelper)
         {
@@ -36,31 +37,40 @@ namespace VelnoRio.Mobile.SupplierApp.Services
 
         public async System.Threading.Tasks.Task HandleRequest(CancellationToken token)
         {
-            foreach (var eventNote in await eventNoteDataHelper.GetPendingEventNotes() ?? new List<EventNote>())
+            // Overlapping synchronizations wait here, so each pending note is sent once.
+            await semaphore.WaitAsync();
+            try
             {
-                var images = (await eventNoteDataHelper.GetEventNoteImages(eventNote)).Where(i => File.Exists(i.LocalImagePath)).ToList();
-                var request = new
+                foreach (var eventNote in await eventNoteDataHelper.GetPendingEventNotes() ?? new List<EventNote>())
                 {
-                    eventNote.EventId,
-                    eventNote.Title,
-                    eventNote.Description,
-                    eventNote.CreatedDate,
-                    Images = images.Select(i => new EventNoteImageUpdate(File.ReadAllBytes(i.LocalImagePath)) { EventNoteRequest = eventNote.LocalId })
-                };
-                var result = await serviceAgent.ExchangeWithServer<EventNoteResult>(request, "api/tasks/CreateEventNote/", HttpMethod.Post);
-                if (result == null)
-                    continue;
+                    var images = (await eventNoteDataHelper.GetEventNoteImages(eventNote)).Where(i => File.Exists(i.LocalImagePath)).ToList();
+                    var request = new
+                    {
+                        eventNote.EventId,
+                        eventNote.Title,
+                        eventNote.Description,
+                        eventNote.CreatedDate,
+                        Images = images.Select(i => new EventNoteImageUpdate(File.ReadAllBytes(i.LocalImagePath)) { EventNoteRequest = eventNote.LocalId })
+                    };
+                    var result = await serviceAgent.ExchangeWithServer<EventNoteResult>(request, "api/tasks/CreateEventNote/", HttpMethod.Post);
+                    if (result == null)
+                        continue;
 
-                eventNote.Id = result.Id;
-                eventNote.PendingSynchonizationTimestamp = null;
-                // The server answers the images in the order they were sent.
-                for (var i = 0; i < images.Count && i < (result.Images?.Count ?? 0); i++)
-                {
-                    images[i].Id = result.Images[i].Id;
-                    images[i].EventNoteId = result.Id;
-                    images[i].ImageUrl = result.Images[i].ImageUrl;
+                    eventNote.Id = result.Id;
+                    eventNote.PendingSynchonizationTimestamp = null;
+                    // The server answers the images in the order they were sent.
+                    for (var i = 0; i < images.Count && i < (result.Images?.Count ?? 0); i++)
+                    {
+                        images[i].Id = result.Images[i].Id;
+                        images[i].EventNoteId = result.Id;
+                        images[i].ImageUrl = result.Images[i].ImageUrl;
+                    }
+                    await eventNoteDataHelper.InsertOrUpdateEventNote(eventNote, images);
                 }
-                await eventNoteDataHelper.InsertOrUpdateEventNote(eventNote, images);
+            }
+            finally
+            {
+                semaphore.Release();
             }
         }
 
