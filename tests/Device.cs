@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -36,6 +37,11 @@ namespace Tests
         public string ServerData { get; }
 
         public string Screen { get; private set; }
+
+        /// <summary>
+        /// A day header of the task list, the given number of days from today.
+        /// </summary>
+        public static string Day(int days) => DateTime.Today.AddDays(days).ToString("dddd, d MMMM", CultureInfo.InvariantCulture);
 
         public string Settings => File.ReadAllText(Path.Combine(DataFolder, "shared_prefs", "SharedPreferences.json"));
 

@@ -61,7 +61,7 @@ namespace Tests
         {
             using (var device = new Device())
             {
-                device.Run($"tap {device.Number("header \"Sunday, 13 December\"") + 3}");
+                device.Run($"tap {device.Number($"header \"{Device.Day(0)}\"") + 3}");
                 Assert.Equal(3, device.Screen.Split('\n').Count(l => l.Contains(" pin ")));
                 device.Run("back");
 

@@ -30,12 +30,15 @@ namespace Tests
                 device.ChangeServerTask(106, (task, stamp) => task["Description"] = "Cleaning and fresh towels.");
                 Assert.Contains("snack \"1 updated task(s)\"", device.Run($"pull {list}"));
 
+                device.Tap("\"Chimney inspection\"");
+                device.Run("back");
                 device.ChangeServerTask(108, (task, stamp) =>
                 {
                     task["UserName"] = "ben";
                     task["UnassignedFrom"] = new JsonObject { ["anna"] = stamp };
                 });
                 Assert.Contains("snack \"1 removed task(s)\"", device.Run($"pull {list}"));
+                Assert.DoesNotContain("alert", device.Screen);
                 Assert.DoesNotContain("Chimney inspection", device.Screen);
 
                 device.Run("menu");

@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -18,10 +21,10 @@ namespace Tests
 
                 Assert.Equal(new[]
                 {
-                    "Sunday, 13 December", "H-103, East Coast", "Garden care", "H-102, North Coast", "* x Replace light bulbs", "H-101, North Coast", "Cleaning and meter reading",
-                    "Monday, 14 December", "H-103, East Coast", "Final cleaning",
-                    "Friday, 18 December", "H-101, North Coast", "Final cleaning",
-                    "Sunday, 27 December", "H-102, North Coast", "Chimney inspection"
+                    Device.Day(0), "H-103, East Coast", "Garden care", "H-102, North Coast", "* x Replace light bulbs", "H-101, North Coast", "Cleaning and meter reading",
+                    Device.Day(1), "H-103, East Coast", "Final cleaning",
+                    Device.Day(5), "H-101, North Coast", "Final cleaning",
+                    Device.Day(14), "H-102, North Coast", "Chimney inspection"
                 }, rows);
             }
         }
@@ -31,11 +34,11 @@ namespace Tests
         {
             using (var device = new Device())
             {
-                device.Run($"tap {device.Number("header \"Monday, 14 December\"") + 2}");
+                device.Run($"tap {device.Number($"header \"{Device.Day(1)}\"") + 2}");
                 Assert.Contains("alert \"Accept tasks\"", device.Screen);
                 device.Run("answer No");
                 Assert.Equal(2, (int)device.ServerTask(106)["TaskStatus"]);
-                device.Run($"tap {device.Number("header \"Monday, 14 December\"") + 2}");
+                device.Run($"tap {device.Number($"header \"{Device.Day(1)}\"") + 2}");
                 device.Run("answer Yes");
                 Assert.Equal(3, (int)device.ServerTask(106)["TaskStatus"]);
 
@@ -52,8 +55,16 @@ namespace Tests
         [Fact]
         public void ATaskIsAcceptedStartedTickedReadAndCompleted()
         {
-            using (var device = new Device())
+            using (var device = new Device(logIn: false))
             {
+                // The note also has a text in a language the device does not prefer, and the task starts tomorrow.
+                var data = JsonNode.Parse(File.ReadAllText(device.ServerData));
+                data["Properties"][0]["InternalServiceNotes"][0]["LanguageContent"].AsArray()
+                    .Insert(0, new JsonObject { ["LanguageId"] = "6f1d0c1e-2b7a-4c3e-9f10-000000000009", ["Content"] = "Slangen ligger i boden." });
+                data["Tasks"].AsArray().First(t => (int)t["EventId"] == 103)["StartAfter"] = DateTime.Parse((string)data["BaseDate"]).AddDays(1).AddHours(10).ToString("s");
+                File.WriteAllText(device.ServerData, data.ToJsonString());
+                device.LogIn("anna@@@test", "secret1");
+
                 device.Tap("\"Cleaning and meter reading\"");
                 Assert.Contains("\"Key box: 4711\"", device.Screen);
                 Assert.Contains("\"The garden hose is stored in the shed.\"", device.Screen);
@@ -61,6 +72,8 @@ namespace Tests
 
                 device.Tap("button \"Accept\"");
                 device.Tap("button \"Start\"");
+                Assert.Contains("alert \"Early start\"", device.Screen);
+                device.Run("answer Yes");
                 if (device.Screen.Contains("alert \"Late start\""))
                     device.Run("answer Yes");
                 Assert.Contains("\"In progress for 0:00\"", device.Screen);
@@ -68,7 +81,10 @@ namespace Tests
 
                 foreach (var step in new[] { "Clean the oven", "Wipe the fridge", "Change towels" })
                     device.Run($"tap {device.Number(step) + 1}");
-                device.Run($"type {device.Number("Water (m³)") + 1} 123.5");
+                device.Run($"type {device.Number("Water (m³)") + 1} 123.456");
+                device.Run("back");
+                device.Tap("\"Cleaning and meter reading\"");
+                Assert.Contains("entry \"123.456\"", device.Screen);
                 device.Run($"type {device.Number("Electricity (kWh)") + 1} abc");
                 Assert.Contains("button \"Complete\" (disabled)", device.Screen);
                 device.Run($"type {device.Number("Electricity (kWh)") + 1} 4567");
@@ -78,7 +94,7 @@ namespace Tests
                 Assert.Contains("\"Done ", device.Screen);
                 var task = device.ServerTask(103);
                 Assert.Equal(5, (int)task["TaskStatus"]);
-                Assert.Equal(new[] { 123.5m, 4567m }, task["MeterReadings"].AsArray().Select(r => (decimal)r["Reading"]));
+                Assert.Equal(new[] { 123.456m, 4567m }, task["MeterReadings"].AsArray().Select(r => (decimal)r["Reading"]));
             }
         }
 

@@ -54,10 +54,9 @@ namespace VelnoRio.Mobile.SupplierApp
             this._readingValue = taskConsumptionMeterReading?.Reading;
             this._task = task;
             this.TaskConsumptionMeterReading = taskConsumptionMeterReading;
-            // Formatting with 0.## keeps at most two decimals, so a stored 12.345 shows as
-            // "12.35".
+            // Formatting keeps every stored decimal, so a stored 12.345 shows as "12.345".
             this._reading = this._readingValue.HasValue
-                ? string.Format(this._cultureInfo, "{0:0.##}", this._readingValue)
+                ? string.Format(this._cultureInfo, "{0}", this._readingValue)
                 : null;
             // Sets Done and the parsed value from the preloaded text, so an existing reading
             // counts as done.
@@ -138,9 +137,9 @@ namespace VelnoRio.Mobile.SupplierApp
 
         public ICommand InputCompleted => this._inputCompleted ?? (this._inputCompleted = new Command(async () =>
         {
-            // Rewrites the field from the parsed value first, which normalises the text and rounds
-            // it to two decimals for display.
-            this.Reading = string.Format(this._cultureInfo, "{0:0.##}", this._readingValue);
+            // Rewrites the field from the parsed value first, which normalises the text and keeps
+            // every entered decimal.
+            this.Reading = string.Format(this._cultureInfo, "{0}", this._readingValue);
             await this.SaveMeterReading();
         }));
 

@@ -28,9 +28,6 @@ namespace VelnoRio.Mobile.SupplierApp
         {
             IsEditMode = false;
             EventNote = eventNote;
-            // The loaded note's EventId is reset to 0, which changes the note object that was
-            // passed in.
-            EventNote.EventId = 0;
             HouseRefNo = houseRefNo;
         }
 

@@ -16,11 +16,7 @@ namespace VelnoRio.Mobile.SupplierApp
         /// </summary>
         public static readonly BindableProperty RightButtonCommandParameterProperty = BindableProperty.Create(nameof(RightButtonCommandParameter), typeof(object), typeof(HeaderLabel), null, BindingMode.TwoWay);
         public static readonly BindableProperty RightButtonCommandProperty = BindableProperty.Create(nameof(RightButtonCommand), typeof(ICommand), typeof(HeaderLabel), null, BindingMode.TwoWay);
-        /// <summary>
-        /// This is registered as FileImageSource, while the wrapper property below reads and writes
-        /// ImageSource.
-        /// </summary>
-        public static readonly BindableProperty RightButtonImageProperty = BindableProperty.Create(nameof(RightButtonImage), typeof(FileImageSource), typeof(HeaderLabel), null, BindingMode.TwoWay);
+        public static readonly BindableProperty RightButtonImageProperty = BindableProperty.Create(nameof(RightButtonImage), typeof(ImageSource), typeof(HeaderLabel), null, BindingMode.TwoWay);
         public static readonly BindableProperty RightTextProperty = BindableProperty.Create(nameof(RightText), typeof(string), typeof(HeaderLabel), string.Empty, BindingMode.TwoWay);
         /// <summary>
         /// This defaults to "Location" when not set, while the text properties default to an empty

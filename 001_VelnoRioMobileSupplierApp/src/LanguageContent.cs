@@ -20,13 +20,11 @@ namespace VelnoRio.Mobile.SupplierApp
         public Guid PropertyNoteId { get; set; }
 
         /// <summary>
-        /// Hashes only LocalId while Equals ignores it and compares content, so two equal objects
-        /// with different LocalIds hash differently; do not rely on this type in hashed
-        /// collections.
+        /// Hashes the fields Equals compares, so equal objects hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return LocalId;
+            return (Content, LanguageId, PropertyNoteId).GetHashCode();
         }
 
         public LanguageContent()

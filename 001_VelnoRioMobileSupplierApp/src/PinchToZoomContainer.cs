@@ -23,8 +23,11 @@ namespace VelnoRio.Mobile.SupplierApp
                 Content.Scale = 1d;
                 Content.AnchorX = 0.5;
                 Content.AnchorY = 0.5;
-                Content.TranslationX = 0.5;
-                Content.TranslationY = 0.5;
+                Content.TranslationX = 0;
+                Content.TranslationY = 0;
+                currentScale = 1d;
+                xOffset = 0;
+                yOffset = 0;
             };
             GestureRecognizers.Add(tapGesture);
         }

@@ -116,9 +116,8 @@ namespace VelnoRio.Mobile.SupplierApp
 
         public override int GetHashCode()
         {
-            // Throws when HouseRefNo is null. Equal objects share a HouseRefNo, so the hash stays
-            // consistent with Equals.
-            return HouseRefNo.GetHashCode();
+            // Equal objects share a HouseRefNo, so the hash stays consistent with Equals.
+            return HouseRefNo?.GetHashCode() ?? 0;
         }
 
         public override string ToString()

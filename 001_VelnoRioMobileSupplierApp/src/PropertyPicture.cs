@@ -36,13 +36,12 @@ namespace VelnoRio.Mobile.SupplierApp
 
         public Image Picture()
         {
-            // The result is ignored; if Uri is not absolute, uri stays null and is passed on as
-            // null.
+            // If Uri is not absolute, uri stays null and the image gets no source.
             System.Uri.TryCreate(Uri, UriKind.Absolute, out var uri);
 
             var t = Task<ImageSource>
                 .Factory
-                .StartNew(() => ImageSource.FromUri(uri));
+                .StartNew(() => uri == null ? null : ImageSource.FromUri(uri));
 
             // Blocks the calling thread until the task finishes, so no await is needed.
             return new Image() { Source = t.Result };

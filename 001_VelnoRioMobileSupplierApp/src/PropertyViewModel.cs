@@ -30,9 +30,11 @@ namespace VelnoRio.Mobile.SupplierApp
         {
             get
             {
-                // Empty parts are dropped, but the literal suffixes keep both parts non-empty,
-                // giving e.g. "4 pers. / 85 m²" even when the underlying values are missing.
-                return JoinWithNull(" / ", $"{this._property.PropertyPeopleCount} pers.", $"{this._property.PropertyAreaString} m²");
+                // Empty parts are dropped, giving e.g. "4 pers. / 85 m²", or "4 pers." without an
+                // area.
+                return JoinWithNull(" / ",
+                    string.IsNullOrEmpty(this._property.PropertyPeopleCount) ? null : $"{this._property.PropertyPeopleCount} pers.",
+                    string.IsNullOrEmpty(this._property.PropertyAreaString) ? null : $"{this._property.PropertyAreaString} m²");
             }
         }
 
@@ -55,7 +57,7 @@ namespace VelnoRio.Mobile.SupplierApp
         /// <summary>
         /// The comma is always added, so a missing zip and city still leaves a trailing ", ".
         /// </summary>
-        public string Address1ZipAndCity => $"{this._property.Address1} {this._property.HomeNo} {this._property.StreetNo}".TrimEnd() + $", {this._property.ZipCode} {this._property.City}";
+        public string Address1ZipAndCity => ($"{this._property.Address1} {this._property.HomeNo}".TrimEnd() + $" {this._property.StreetNo}").Trim() + $", {this._property.ZipCode} {this._property.City}";
 
         public string Address2 => this._property.Address2;
 
@@ -73,7 +75,7 @@ namespace VelnoRio.Mobile.SupplierApp
                 // such as a missing Address2 are skipped.
                 return this._fullAddress ?? (this._fullAddress = string.Join(Environment.NewLine, new List<string>(new[]
                                                                                                                        {
-                                                                                                                           $"{this._property.Address1} {this._property.HomeNo}" + $" {this._property.StreetNo}".TrimEnd(),
+                                                                                                                           ($"{this._property.Address1} {this._property.HomeNo}".TrimEnd() + $" {this._property.StreetNo}").Trim(),
                                                                                                                            this._property.Address2,
                                                                                                                            $"{this._property.ZipCode} {this._property.City}" + (string.IsNullOrEmpty(this._property.Area) ? "" : $", {this._property.Area}")
                                                                                                                        }.Where(s => !string.IsNullOrEmpty(s)))));

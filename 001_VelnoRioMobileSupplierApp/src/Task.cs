@@ -72,7 +72,7 @@ namespace VelnoRio.Mobile.SupplierApp
 
         public override int GetHashCode()
         {
-            return LocalId;
+            return (PropertyId, AssignedDate, TaskName).GetHashCode();
         }
 
         public Task()

@@ -85,21 +85,21 @@ namespace VelnoRio.Mobile.SupplierApp
             Task.StartTaskStatusUpdates();
         }
         /// <summary>
-        /// Only the event note subscription is removed when the page is popped; the
-        /// SynchronizationDone subscription stays registered for this instance.
+        /// Both subscriptions are removed and the status updates stop when the page is popped.
         /// </summary>
         private void PageWasPoppedHandler(object sender, EventArgs eventArgs)
         {
             MessagingCenter.Unsubscribe<EventNoteService>(this, "eventNoteUpdated");
+            MessagingCenter.Unsubscribe<ServiceAgent, SynchronizationDoneMessageArgs>(this, "SynchronizationDone");
+            Task?.StopTaskStatusUpdates();
         }
 
         public override void ReverseInit(object returnedData)
         {
-            // Status updates stop when another page returns to this one; UpdateViewModel starts
-            // them again on any new instance it receives.
+            // Status updates run again when another page returns to this one; UpdateViewModel
+            // starts them on any new instance it receives.
             base.ReverseInit(returnedData);
-            // Stop status updates when page is no longer visible
-            Task?.StopTaskStatusUpdates();
+            Task?.StartTaskStatusUpdates();
         }
 
         private async void EventNoteUpdated(EventNoteService obj)

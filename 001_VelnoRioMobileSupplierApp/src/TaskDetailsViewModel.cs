@@ -106,9 +106,10 @@ namespace VelnoRio.Mobile.SupplierApp
 					CancellationToken.None,
 					lc => lc.PropertyNoteId == propertyNote.Id);
 				// Contents are ordered by the position of their language in the user's
-				// preferences, and the first non-blank one wins. A language not in the list gets
-				// index -1 and therefore sorts ahead of every preferred language.
-				var content = lcns?.OrderBy(lc => preferredLanguageGuids.IndexOf(lc.LanguageId))
+				// preferences, and the first non-blank one wins. A language not in the list sorts
+				// after every preferred language.
+				var content = lcns?.OrderBy(lc => !preferredLanguageGuids.Contains(lc.LanguageId))
+					.ThenBy(lc => preferredLanguageGuids.IndexOf(lc.LanguageId))
 					.FirstOrDefault(lc => !string.IsNullOrWhiteSpace(lc.Content));
 
 				if (content != null)
@@ -520,12 +521,11 @@ namespace VelnoRio.Mobile.SupplierApp
 			{
 				return _start ?? (_start = new Command(async o =>
 				{
-					// The early check uses the earlier of the assigned date and StartAfter, so a
-					// StartAfter later than the assigned date never delays the warning; a missing
+					// The early check uses the later of the assigned date and StartAfter; a missing
 					// StartAfter becomes DateTime.MinValue and leaves only the assigned date.
-					// Example: assigned at midnight today and StartAfter at 14:00 gives midnight,
-					// so no warning at 10:00.
-					if (new DateTime(Math.Min(this._task.AssignedDate.Ticks, (this._task.StartAfter ?? DateTime.MinValue).Ticks)) > DateTime.Now)
+					// Example: assigned at midnight today and StartAfter at 14:00 gives 14:00, so
+					// a start at 10:00 warns.
+					if (new DateTime(Math.Max(this._task.AssignedDate.Ticks, (this._task.StartAfter ?? DateTime.MinValue).Ticks)) > DateTime.Now)
 					{
 						if (!(await _dialogService.DisplayAlert(
 								Resources.TaskDetailsStartEarlyWarningTitle,

@@ -46,7 +46,7 @@ namespace VelnoRio.Mobile.SupplierApp
             //need to convert the description from the history table
             // to a localized version.  If the string is not found.
             // Then it just returns the raw entry.
-            string key = this._history?.Description?.ToUpper().Replace(' ', '_');
+            string key = this._history?.Description?.ToUpperInvariant().Replace(' ', '_');
             string taskDescription = this.TaskDescription;
 
             string propertyString = string.Empty;

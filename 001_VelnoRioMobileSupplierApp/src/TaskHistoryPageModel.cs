@@ -84,6 +84,7 @@ namespace VelnoRio.Mobile.SupplierApp
                 {
                     _history = value;
                     RaisePropertyChanged(nameof(History));
+                    RaisePropertyChanged(nameof(InitialItem));
                 }
             }
         }
@@ -151,6 +152,7 @@ namespace VelnoRio.Mobile.SupplierApp
                 // Raises the change on every set, even when the value is unchanged.
                 isBusy = value;
                 RaisePropertyChanged(nameof(IsBusy));
+                refresh?.ChangeCanExecute();
             }
         }
     }

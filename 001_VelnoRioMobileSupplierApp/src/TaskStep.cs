@@ -26,11 +26,11 @@ namespace VelnoRio.Mobile.SupplierApp
         public int TaskStepTypeId { get; set; }
 
         /// <summary>
-        /// Hashes LocalId, which Equals ignores, so steps that are equal may hash differently.
+        /// Hashes the fields Equals compares, so equal steps hash alike.
         /// </summary>
         public override int GetHashCode()
         {
-            return LocalId;
+            return (Name, SortOrder, TaskStepTypeId).GetHashCode();
         }
 
         public TaskStep()

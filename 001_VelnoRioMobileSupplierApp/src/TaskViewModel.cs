@@ -119,6 +119,7 @@ namespace VelnoRio.Mobile.SupplierApp
             this.RaisePropertyChanged(nameof(this.TaskTimeSpan));
             this.RaisePropertyChanged(nameof(this.TaskStatus));
             this.RaisePropertyChanged(nameof(this.TaskStatusShortText));
+            this.RaisePropertyChanged(nameof(this.IsReadyForService));
         }
 
         private Command acceptTaskCommand;

@@ -33,7 +33,7 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
 		    {
 		        if (image != null)
 		        {
-		            var imageSize = new Size(image.GetBitmapInfo().Height, image.GetBitmapInfo().Width);
+		            var imageSize = new Size(image.GetBitmapInfo().Width, image.GetBitmapInfo().Height);
 
 		            // This factor fits both limits. For example, 4000x3000 into 1000x1000 gives
 		            // min(0.25, 0.333) = 0.25.
@@ -54,7 +54,7 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
 		            {
 		                int width = (int)(resizeFactor * imageSize.Width);
 		                int height = (int)(resizeFactor * imageSize.Height);
-		                using (Bitmap resizedImage = Bitmap.CreateScaledBitmap(image, height, width, true))
+		                using (Bitmap resizedImage = Bitmap.CreateScaledBitmap(image, width, height, true))
 		                {
 		                    using (var stream = File.Create(targetFile))
 		                    {

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading.Tasks;
 using Android.App;
 using Android.App.Job;
@@ -87,7 +88,7 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
                 if ((resultCode == Result.Ok) && (intent != null))
                 {
                     Android.Net.Uri uri = intent.Data;
-                    ContentResolver.OpenInputStream(uri);
+                    ContentResolver.OpenInputStream(uri)?.Dispose();
 
                     string path = GetFilePath(uri);
 
@@ -102,13 +103,15 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
 
         /// <summary>
         /// Document ids have the form "type:number", and the part after the colon is used as the
-        /// MediaStore row id. Returns "" when no row matches.
+        /// MediaStore row id; other uris end in the row id. Returns "" when no row matches.
         /// </summary>
         private string GetFilePath(Android.Net.Uri uri)
         {
             string path = "";
 
-            string id = Android.Provider.DocumentsContract.GetDocumentId(uri).Split(':')[1];
+            string id = Android.Provider.DocumentsContract.IsDocumentUri(this, uri)
+                ? Android.Provider.DocumentsContract.GetDocumentId(uri).Split(':').Last()
+                : uri.LastPathSegment;
             string[] filePathColumn = { MediaStore.MediaColumns.Data };
             string imageSelection = MediaStore.Images.ImageColumns.Id + "=?";
 

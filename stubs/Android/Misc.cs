@@ -50,6 +50,8 @@ namespace Android.Provider
     public static class DocumentsContract
     {
         public static string GetDocumentId(Android.Net.Uri documentUri) => documentUri.LastPathSegment;
+
+        public static bool IsDocumentUri(Android.Content.Context context, Android.Net.Uri uri) => uri.ToString().Contains("/document/");
     }
 
     public static class MediaStore

@@ -248,8 +248,8 @@ namespace VelnoRio.Mobile.SupplierApp.Services
 
         /// <summary>
         /// If the Task table exists and a test write to LogEntry succeeds, the schema is kept. If
-        /// the write fails, every table is dropped and recreated, which discards all local data. It
-        /// must be called with the semaphore held.
+        /// the write finds an outdated schema, every table is dropped and recreated, which discards
+        /// all local data. It must be called with the semaphore held.
         /// </summary>
         private async System.Threading.Tasks.Task InitializeAsync()
         {
@@ -338,8 +338,9 @@ namespace VelnoRio.Mobile.SupplierApp.Services
         }
 
         /// <summary>
-        /// Probes the LogEntry schema with an insert followed by a delete of a blank row. Any
-        /// failure, such as a missing table or column, returns false and triggers a full rebuild.
+        /// Probes the LogEntry schema with an insert followed by a delete of a blank row. A schema
+        /// error, such as a missing table or column, returns false and triggers a full rebuild;
+        /// other failures, such as a busy database, are thrown.
         /// </summary>
         private async Task<bool> CheckLatestChange()
         {
@@ -353,7 +354,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                 await _connection.InsertAsync(newObjectChanged);
                 await _connection.DeleteAsync(newObjectChanged);
             }
-            catch (Exception ex)
+            catch (SQLiteException ex) when (ex.Result == SQLite3.Result.Error)
             {
                 return false;
             }

@@ -310,7 +310,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             return _httpClient;
         }
 
-        public static void LogOutAnonymously(string environment, string user, string registrationId)
+        public static async void LogOutAnonymously(string environment, string user, string registrationId)
         {
             var anonymousHttpClientHandler = new HttpClientHandler
             {
@@ -336,11 +336,15 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                 new KeyValuePair<string, string>("registrationId", registrationId));
             try
             {
-                anonymousHttpClient.GetAsync(logOutRequest.RequestUri);
+                await anonymousHttpClient.GetAsync(logOutRequest.RequestUri);
             }
             catch (Exception ex)
             {
                 FreshIOC.Container.Resolve<ICrashReporting>().Report(ex);
+            }
+            finally
+            {
+                anonymousHttpClient.Dispose();
             }
         }
 
@@ -579,9 +583,9 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             params KeyValuePair<string, string>[] queryParameters)
         {
             // Builds "relative?key=value&...". With no parameters, "api/tasks/Logout/?" is trimmed
-            // to "api/tasks/Logout/". Values are inserted as given.
+            // to "api/tasks/Logout/". Values are escaped, a null value is sent empty.
             var url = relativeUrl + "?";
-            foreach (var pair in queryParameters) url += $"{pair.Key}={pair.Value}&";
+            foreach (var pair in queryParameters) url += $"{pair.Key}={Uri.EscapeDataString(pair.Value ?? "")}&";
             var request = new HttpRequestMessage(method, url.TrimEnd('&', '?'));
             return request;
         }
@@ -734,7 +738,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                     try
                     {
                         // Published so LogoutAsync can cancel a sync in progress. It is cleared
-                        // again in the finally below.
+                        // again in the finally below, unless a later sync has published its own.
                         _synchronizeTaskCompletionSource = cts;
                         foreach (var service in services)
                         {
@@ -829,28 +833,27 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                         // other server calls.
                         NotifySyncDone(messageArgs, silent);
                     }
-                    catch (TaskCanceledException)
+                    catch (OperationCanceledException)
                     {
                         // Swallow exception
                     }
                     finally
                     {
                         cts.Dispose();
-                        _synchronizeTaskCompletionSource = null;
+                        Interlocked.CompareExchange(ref _synchronizeTaskCompletionSource, null, cts);
                     }
                 }
             }
             catch (HttpRequestException webException)
             {
-                // The error is routed by the exception message text. A 401 is found within it, as
-                // the runtimes word the message differently; "500" must match exactly, and
-                // anything else is reported.
+                // The error is routed by the exception message text. A 401 or 500 is found within
+                // it, as the runtimes word the message differently, and anything else is reported.
                 switch (webException.Message)
                 {
                     case string message when message.Contains("401 (Unauthorized)"):
                         RequestLogin();
                         break;
-                    case "500":
+                    case string message when message.Contains("500 (Internal Server Error)"):
                         OfflineMode();
                         break;
                     default:

@@ -12,11 +12,9 @@ namespace VelnoRio.Mobile.SupplierApp.Services
     public class SynchronizationDoneMessageArgs
     {
         /// <summary>
-        /// AnyChanges checks only properties and tasks; consumptions and change sets are left out,
-        /// so a sync that touched only those reports no changes. A settable task list assigned null
-        /// makes this throw.
+        /// AnyChanges checks every list. A settable task list assigned null makes this throw.
         /// </summary>
-        public bool AnyChanges => new ICollection[] { NewProperties, NewTasks, UnassignedTasks, UpdatedProperties, UpdatedTasks }.Any(c => c.Count > 0);
+        public bool AnyChanges => new ICollection[] { NewProperties, NewTasks, UnassignedTasks, UpdatedProperties, UpdatedTasks, UpdatedConsumptions, NewConsumptions, ChangeSets }.Any(c => c.Count > 0);
 
         public List<Property> NewProperties { get; private set; } = new List<Property>();
 

@@ -65,12 +65,11 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                        archivedEndpoint, HttpMethod.Get, 1, queryParams);
 
                     // The stored timestamp changes only on a nonzero server timestamp, and it is
-                    // saved before the result is handled, so a failure in handling still moves it
-                    // on.
+                    // saved after the result is handled, so a failure in handling fetches it again.
                     if (result != null && result.Timestamp != 0)
                     {
-                        SetLastArchivedTimeStamp(result.Timestamp);
                         await serviceAgent.HandlePropertyEventResult(result, messageArgs, cts);
+                        SetLastArchivedTimeStamp(result.Timestamp);
                         serviceAgent.NotifySyncOfArchiveDone(messageArgs);
                     }
                 }

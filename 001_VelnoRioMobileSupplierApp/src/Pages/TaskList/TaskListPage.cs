@@ -196,8 +196,9 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.TaskList
         private void LoggedOut(ServiceAgent sender)
         {
             // Clearing Groups also resets InitialItem and makes the next login show the busy
-            // indicator.
+            // indicator; the next appearance or sync loads again.
             Groups = null;
+            dataLastLoaded = null;
         }
 
         private async void LoggedIn(ServiceAgent sender, LoggedInMessageArgs eventArgs)
