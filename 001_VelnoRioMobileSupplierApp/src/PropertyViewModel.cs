@@ -57,7 +57,7 @@ namespace VelnoRio.Mobile.SupplierApp
         /// <summary>
         /// The comma is always added, so a missing zip and city still leaves a trailing ", ".
         /// </summary>
-        public string Address1ZipAndCity => ($"{this._property.Address1} {this._property.HomeNo}".TrimEnd() + $" {this._property.StreetNo}").Trim() + $", {this._property.ZipCode} {this._property.City}";
+        public string Address1ZipAndCity => this.Address1Full + $", {this._property.ZipCode} {this._property.City}";
 
         public string Address2 => this._property.Address2;
 
@@ -75,7 +75,7 @@ namespace VelnoRio.Mobile.SupplierApp
                 // such as a missing Address2 are skipped.
                 return this._fullAddress ?? (this._fullAddress = string.Join(Environment.NewLine, new List<string>(new[]
                                                                                                                        {
-                                                                                                                           ($"{this._property.Address1} {this._property.HomeNo}".TrimEnd() + $" {this._property.StreetNo}").Trim(),
+                                                                                                                           this.Address1Full,
                                                                                                                            this._property.Address2,
                                                                                                                            $"{this._property.ZipCode} {this._property.City}" + (string.IsNullOrEmpty(this._property.Area) ? "" : $", {this._property.Area}")
                                                                                                                        }.Where(s => !string.IsNullOrEmpty(s)))));
