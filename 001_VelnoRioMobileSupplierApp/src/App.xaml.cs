@@ -41,7 +41,7 @@ namespace VelnoRio.Mobile.SupplierApp
         /// </summary>
         public void Initialize(AppStartupParameters parameters)
         {
-            FreshIOC.Container.Resolve<ServiceAgent>().Initialize(parameters.PushNotifiationType);
+            FreshIOC.Container.Resolve<ServiceAgent>().Initialize(parameters.PushNotificationType);
         }
 
         protected override void OnStart()

@@ -7,9 +7,9 @@ namespace VelnoRio.Mobile.SupplierApp
     {
         public AppStartupParameters(PushNotificationType? pushNotificationType)
         {
-            PushNotifiationType = pushNotificationType;
+            PushNotificationType = pushNotificationType;
         }
 
-        public PushNotificationType? PushNotifiationType { get; private set; }
+        public PushNotificationType? PushNotificationType { get; private set; }
     }
 }

@@ -23,7 +23,7 @@ namespace VelnoRio.Mobile.SupplierApp
 
         ICommand revert;
         Command done;
-        Command takePicure;
+        Command takePicture;
         Command pickPhoto;
 
         /// <summary>
@@ -117,7 +117,7 @@ namespace VelnoRio.Mobile.SupplierApp
             await CoreMethods.PopPageModel(false, false);
         }, (o) => canComplete));
 
-        public ICommand TakePicure => takePicure ?? (takePicure = new Command(async (o) =>
+        public ICommand TakePicture => takePicture ?? (takePicture = new Command(async (o) =>
         {
             try {
                 // Blocks Done and this command while the camera is open, so a note cannot be saved
@@ -125,7 +125,7 @@ namespace VelnoRio.Mobile.SupplierApp
                 // early returns included.
                 canComplete = false;
                 done.ChangeCanExecute();
-                takePicure.ChangeCanExecute();
+                takePicture.ChangeCanExecute();
 
                 if (!await CrossMedia.Current.Initialize())
                     return;
@@ -157,7 +157,7 @@ namespace VelnoRio.Mobile.SupplierApp
                 // camera.
                 if (CrossMedia.Current.IsCameraAvailable && CrossMedia.Current.IsTakePhotoSupported && cameraStatus == PermissionStatus.Granted && storageStatus == PermissionStatus.Granted)
                 {
-                    var memoizedimage = new StoreCameraMediaOptions
+                    var cameraOptions = new StoreCameraMediaOptions
                     {
                         Directory = "Receipts",
                         Name = FormattableString.Invariant($"{DateTime.UtcNow:yyyyMMdd_HHmmss}.jpg"),
@@ -166,7 +166,7 @@ namespace VelnoRio.Mobile.SupplierApp
                         CompressionQuality = 92
                     };
 
-                    var file = await CrossMedia.Current.TakePhotoAsync(memoizedimage);
+                    var file = await CrossMedia.Current.TakePhotoAsync(cameraOptions);
                     
                     // null means the user cancelled the camera.
                     if (file == null)
@@ -193,7 +193,7 @@ namespace VelnoRio.Mobile.SupplierApp
             {
                 canComplete = true;
                 done.ChangeCanExecute();
-                takePicure.ChangeCanExecute();
+                takePicture.ChangeCanExecute();
             }
         }, (o) => canComplete));
 

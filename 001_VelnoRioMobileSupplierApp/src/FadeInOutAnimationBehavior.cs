@@ -36,8 +36,8 @@ namespace VelnoRio.Mobile.SupplierApp
         /// </summary>
         static void EnabledChanged(BindableObject bindable, object oldValue, object newValue)
         {
-            var uniqueAccessTracker = bindable as FadeInOutAnimationBehavior;
-            ApplyAnimation(uniqueAccessTracker.AssociatedObject, (bool)newValue);
+            var behavior = bindable as FadeInOutAnimationBehavior;
+            ApplyAnimation(behavior.AssociatedObject, (bool)newValue);
         }
 
         protected override void OnAttachedTo(View bindable)

@@ -28,13 +28,13 @@ namespace VelnoRio.Mobile.SupplierApp
         /// <summary>
         /// Replaces the pictures with those of the given property and returns to the first one.
         /// </summary>
-        internal async System.Threading.Tasks.Task LoadPropertyImages(DataAccessManager dataAccessManager, Guid value)
+        internal async System.Threading.Tasks.Task LoadPropertyImages(DataAccessManager dataAccessManager, Guid propertyId)
         {
             // The list is cleared before the await, so the gallery shows empty while the fetch
             // runs.
             PropertyImages.Clear();
 
-            var propertyImages = await dataAccessManager.GetPropertyImagesAsync(value, _cancellationToken);
+            var propertyImages = await dataAccessManager.GetPropertyImagesAsync(propertyId, _cancellationToken);
 
             foreach (var item in propertyImages)
                 PropertyImages.Add(new ImageViewModel(item));

@@ -152,7 +152,7 @@ namespace VelnoRio.Mobile.SupplierApp
         /// InProgress, and awaits each call in turn. As async void, exceptions are not returned to
         /// the caller.
         /// </summary>
-        private async void HandleTasks(IEnumerable o, Func<Task, System.Threading.Tasks.Task<bool>> taskStatus)
+        private async void HandleTasks(IEnumerable o, Func<Task, System.Threading.Tasks.Task<bool>> changeStatus)
         {
             TaskStatus[] finishingTasks = new[] { TaskStatus.Done, TaskStatus.InProgress };
             IEnumerable<TaskViewModel> tasks = from t in
@@ -165,7 +165,7 @@ namespace VelnoRio.Mobile.SupplierApp
                                                select t;
             foreach (TaskViewModel t in tasks)
             {
-                await taskStatus(t.Task);
+                await changeStatus(t.Task);
             }
         }
 
@@ -173,7 +173,7 @@ namespace VelnoRio.Mobile.SupplierApp
         /// Joins only the non-empty strings, so nulls add no separator: ("a", null, "b") gives "a /
         /// b".
         /// </summary>
-        private static string JoinWithNull(string seperator, params string[] strings)
+        private static string JoinWithNull(string separator, params string[] strings)
         {
             var list = new List<string>();
 
@@ -183,7 +183,7 @@ namespace VelnoRio.Mobile.SupplierApp
                     list.Add(s);
             }
 
-            return string.Join(seperator, list);
+            return string.Join(separator, list);
         }
     }
 }

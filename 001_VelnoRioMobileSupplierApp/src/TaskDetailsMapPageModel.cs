@@ -58,14 +58,14 @@ namespace VelnoRio.Mobile.SupplierApp
         {
             // The user is asked only when permission is not already granted; a denied or unknown
             // result hides the user's location.
-            var locationListPermission = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
-            if (locationListPermission != PermissionStatus.Granted)
+            var locationPermissionStatus = await CrossPermissions.Current.CheckPermissionStatusAsync(Permission.Location);
+            if (locationPermissionStatus != PermissionStatus.Granted)
             {
                 var permissions = await CrossPermissions.Current.RequestPermissionsAsync(Permission.Location);
-                locationListPermission = permissions[Permission.Location];
+                locationPermissionStatus = permissions[Permission.Location];
             }
 
-            if (locationListPermission == PermissionStatus.Granted)
+            if (locationPermissionStatus == PermissionStatus.Granted)
             {
                 this.ShowUserLocation = true;
             }

@@ -102,13 +102,13 @@ namespace VelnoRio.Mobile.SupplierApp
 				{
 					continue;
 				}
-				var lcns = await _dataAccessManager.SelectAsync<LanguageContent>(
+				var languageContents = await _dataAccessManager.SelectAsync<LanguageContent>(
 					CancellationToken.None,
 					lc => lc.PropertyNoteId == propertyNote.Id);
 				// Contents are ordered by the position of their language in the user's
 				// preferences, and the first non-blank one wins. A language not in the list sorts
 				// after every preferred language.
-				var content = lcns?.OrderBy(lc => !preferredLanguageGuids.Contains(lc.LanguageId))
+				var content = languageContents?.OrderBy(lc => !preferredLanguageGuids.Contains(lc.LanguageId))
 					.ThenBy(lc => preferredLanguageGuids.IndexOf(lc.LanguageId))
 					.FirstOrDefault(lc => !string.IsNullOrWhiteSpace(lc.Content));
 
@@ -220,9 +220,9 @@ namespace VelnoRio.Mobile.SupplierApp
 		/// Fetch a list of <see cref="EventNote"/>s relateed to this task.
 		/// </summary>
 		/// <returns>A list of <see cref="EventNote"/>s</returns>
-		public async System.Threading.Tasks.Task LoadEventNotesAsync(EventNoteDataHelper eventNoteService)
+		public async System.Threading.Tasks.Task LoadEventNotesAsync(EventNoteDataHelper eventNoteDataHelper)
 		{
-			var eventNotes = await eventNoteService.GetEventNotes(this._task);
+			var eventNotes = await eventNoteDataHelper.GetEventNotes(this._task);
 			this.EventNotes = new ObservableCollection<EventNote>(eventNotes);
 		}
 		

@@ -27,9 +27,9 @@ namespace VelnoRio.Mobile.SupplierApp
 
         public DateTime TimeStamp => this._history.TimeStamp;
 
-        public string Changes => DictionaryToList(this._history.ChangeLog);
+        public string Changes => FormatChangeLog(this._history.ChangeLog);
 
-        private static string DictionaryToList(Dictionary<string, string> changelog)
+        private static string FormatChangeLog(Dictionary<string, string> changelog)
         {
             if (changelog == null)
             {

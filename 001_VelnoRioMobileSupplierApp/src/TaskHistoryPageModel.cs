@@ -115,9 +115,9 @@ namespace VelnoRio.Mobile.SupplierApp
         IEnumerable<BaseViewModel> SynchronizationToTaskHistory(IGrouping<DateTime, SynchronizationHistory> dategrp)
         {
             return from taskHistory in dategrp
-                   select new TaskHistoryEntryViewModel(taskHistory) into commit
-                   orderby commit.TimeStamp descending
-                   select commit;
+                   select new TaskHistoryEntryViewModel(taskHistory) into entry
+                   orderby entry.TimeStamp descending
+                   select entry;
         }
 
         public ICommand Refresh

@@ -30,7 +30,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
         /// Never set to true in the shown code, so the table dump in ExecAsync's finally block does
         /// not run unless this flag is changed.
         /// </summary>
-        private bool _writeTabelToLog;
+        private bool _writeTableToLog;
         private ISQLite _sqlite;
         public DataAccessManager(ISQLite sqlite)
         {
@@ -183,9 +183,9 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                 // Released before the table dump, because WriteTableToLog re-enters ExecAsync and
                 // would deadlock on a semaphore of count 1.
                 _semaphore.Release();
-                if (_writeTabelToLog)
+                if (_writeTableToLog)
                 {
-                    _writeTabelToLog = false;
+                    _writeTableToLog = false;
                     await WriteTableToLog(cancellationToken);
                 }
             }
@@ -345,14 +345,14 @@ namespace VelnoRio.Mobile.SupplierApp.Services
         private async Task<bool> CheckLatestChange()
         {
 
-            var newObjectChanged = new LogEntry();
-            newObjectChanged.Type = "";
-            newObjectChanged.TimeStamp = DateTime.Now;
-            newObjectChanged.Data = "";
+            var probeEntry = new LogEntry();
+            probeEntry.Type = "";
+            probeEntry.TimeStamp = DateTime.Now;
+            probeEntry.Data = "";
             try
             {
-                await _connection.InsertAsync(newObjectChanged);
-                await _connection.DeleteAsync(newObjectChanged);
+                await _connection.InsertAsync(probeEntry);
+                await _connection.DeleteAsync(probeEntry);
             }
             catch (SQLiteException ex) when (ex.Result == SQLite3.Result.Error)
             {

@@ -112,10 +112,10 @@ namespace VelnoRio.Mobile.SupplierApp.Services
 
         public async Task<Task> GetEvent(int id)
         {
-            var task = await dataAccessManager.SelectObjectAsync<Task>(task => task.EventId == id);
+            var tasks = await dataAccessManager.SelectObjectAsync<Task>(task => task.EventId == id);
             // Returns null when no task has this EventId; with several, only the first is
             // returned.
-            return task.FirstOrDefault();
+            return tasks.FirstOrDefault();
         }
     }
 }

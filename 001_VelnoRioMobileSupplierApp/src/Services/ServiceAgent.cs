@@ -61,7 +61,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
         private static Dictionary<string, string> _serverAddresses;
 
         private ISettingsStore _settingsStore;
-        private CancellationTokenSource _synchronizeTaskCompletionSource;
+        private CancellationTokenSource _synchronizeCancellationSource;
         private static SemaphoreSlim _synchronizeSemaphore = new SemaphoreSlim(1);
         private static SemaphoreSlim _queueSemaphore = new SemaphoreSlim(1);
         private readonly IList<IService> services = new List<IService>();
@@ -70,7 +70,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             IBadgeNumberControl badgeNumberControl,
             ICultureProvider cultureProvider,
             DataAccessManager dataAccessManager,
-            INetworkActivityIndicator networkAtivityIndicator,
+            INetworkActivityIndicator networkActivityIndicator,
             IPushNotifications pushNotifications,
             INetworkStatus networkStatus,
             ISettingsStore settingsStore,
@@ -81,7 +81,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             _badgeNumberControl = badgeNumberControl;
             _cultureProvider = cultureProvider;
             _dataAccessManager = dataAccessManager;
-            _networkActivityIndicator = networkAtivityIndicator;
+            _networkActivityIndicator = networkActivityIndicator;
             _networkStatus = networkStatus;
             _pushNotifications = pushNotifications;
             _settingsStore = settingsStore;
@@ -515,7 +515,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             {
                 if (!lockObtained)
                 {
-                    _synchronizeTaskCompletionSource?.Cancel();
+                    _synchronizeCancellationSource?.Cancel();
                     await _synchronizeSemaphore.WaitAsync();
                 }
                 // Server logout failures are only reported, so local cleanup always continues.
@@ -739,7 +739,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                     {
                         // Published so LogoutAsync can cancel a sync in progress. It is cleared
                         // again in the finally below, unless a later sync has published its own.
-                        _synchronizeTaskCompletionSource = cts;
+                        _synchronizeCancellationSource = cts;
                         foreach (var service in services)
                         {
                             if (App.DebugLog) stopWatch = Stopwatch.StartNew();
@@ -840,7 +840,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                     finally
                     {
                         cts.Dispose();
-                        Interlocked.CompareExchange(ref _synchronizeTaskCompletionSource, null, cts);
+                        Interlocked.CompareExchange(ref _synchronizeCancellationSource, null, cts);
                     }
                 }
             }
@@ -966,10 +966,10 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             using (var content = new StringContent(JsonConvert.SerializeObject(updateTasksStatusRequest),
                 Encoding.UTF8, "application/json"))
             {
-                var updateTaskStatusRequest =
+                var httpRequest =
                     GetRequest("api/tasks/UpdateTaskStatus/", HttpMethod.Put);
-                updateTaskStatusRequest.Content = content;
-                var response = await SendRequestAsync(updateTaskStatusRequest, cancellationToken);
+                httpRequest.Content = content;
+                var response = await SendRequestAsync(httpRequest, cancellationToken);
                 CheckHttpResponse(response);
                 var updateTaskStatusResult =
                     await ReadJsonResponseAsync<UpdatedTasksStatusResponse>(response.Content);

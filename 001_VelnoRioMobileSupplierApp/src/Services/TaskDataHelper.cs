@@ -24,14 +24,14 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             DateTime splitDate = DateTime.Now.Date;
 
             return await GetTaskWithProperties(tasks =>
-                tasks?.Where(t => is_task_relevant(splitDate, t)));
+                tasks?.Where(t => IsTaskRelevant(splitDate, t)));
         }
 
         /// <summary>
         /// Done or rejected tasks drop out only once their status date is before today; with no
         /// status date they stay active.
         /// </summary>
-        private static bool is_task_relevant(DateTime splitDate, Task t)
+        private static bool IsTaskRelevant(DateTime splitDate, Task t)
         {
             if (t.TaskStatus == TaskStatus.Rejected || t.TaskStatus == TaskStatus.Done)
                 if (t.TaskStatusDateTime != null && t.TaskStatusDateTime.Value < splitDate)
@@ -44,14 +44,14 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             DateTime splitDate = DateTime.Now.Date;
 
             return await GetTaskWithProperties(tasks =>
-                tasks?.Where(t => is_task_archived(splitDate, t)));
+                tasks?.Where(t => IsTaskArchived(splitDate, t)));
         }
 
         /// <summary>
-        /// Exact complement of is_task_relevant: a task is in exactly one of the two lists for the
+        /// Exact complement of IsTaskRelevant: a task is in exactly one of the two lists for the
         /// same split date.
         /// </summary>
-        private static bool is_task_archived(DateTime splitDate, Task t)
+        private static bool IsTaskArchived(DateTime splitDate, Task t)
         {
             if (t.TaskStatus != TaskStatus.Rejected && t.TaskStatus != TaskStatus.Done)
                 return false;

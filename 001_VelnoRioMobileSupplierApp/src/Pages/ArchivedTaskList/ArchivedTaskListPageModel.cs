@@ -93,21 +93,21 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.ArchivedTaskList
             {
                var archivedTasks = await service.GetArchivedTaskWithProperties();
 
-                var OrdereTaskProps = archivedTasks as IList<Tuple<Task, Property>> ?? archivedTasks.ToList();
+                var orderedTaskProps = archivedTasks as IList<Tuple<Task, Property>> ?? archivedTasks.ToList();
                 // This ordering fixes the order of properties inside each date group, because
                 // GroupBy keeps the first-seen order.
-                OrdereTaskProps = OrdereTaskProps.OrderBy(t => t.Item2.Area)
+                orderedTaskProps = orderedTaskProps.OrderBy(t => t.Item2.Area)
                     .ThenBy(t => t.Item2.Address1)
                     .ThenBy(t => t.Item2.StreetNo)
                     .ThenBy(t => t.Item2.HomeNo)
                     .ToList();
 
      
-                IEnumerable<IGrouping<DateTime,Tuple<Task, Property>>> groupedByDate = OrdereTaskProps.GroupBy(t => t.Item1.AssignedDate);
+                IEnumerable<IGrouping<DateTime,Tuple<Task, Property>>> groupedByDate = orderedTaskProps.GroupBy(t => t.Item1.AssignedDate);
 
                 // Distinct relies on Property equality; if two distinct instances share a
                 // PropertyId, ToDictionary throws on the duplicate key.
-                Dictionary<Guid, PropertyViewModel> propertyViewModels = OrdereTaskProps
+                Dictionary<Guid, PropertyViewModel> propertyViewModels = orderedTaskProps
                                        .Select(t => t.Item2)
                                        .Distinct()
                                        .ToDictionary(t => t.PropertyId, t => new PropertyViewModel(t, this));

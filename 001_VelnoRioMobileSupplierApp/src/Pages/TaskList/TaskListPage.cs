@@ -83,7 +83,7 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.TaskList
             }
         }));
 
-        private async void HandleTasks(IEnumerable o, Func<Task, System.Threading.Tasks.Task<bool>> taskStatus)
+        private async void HandleTasks(IEnumerable o, Func<Task, System.Threading.Tasks.Task<bool>> changeStatus)
         {
             IEnumerable<TaskViewModel> tasksToChange = o.OfType<TaskViewModel>();
 
@@ -96,7 +96,7 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.TaskList
             {
                 // Each status change is awaited before the next task starts, so the changes run
                 // one after another in list order.
-                await taskStatus(task.Task); //Do not await and loading perzistence gets disabled in SDK
+                await changeStatus(task.Task); //Do not await and loading perzistence gets disabled in SDK
             }
         }
     }

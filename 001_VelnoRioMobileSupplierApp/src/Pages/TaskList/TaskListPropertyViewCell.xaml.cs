@@ -13,7 +13,7 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.TaskList
         /// page pass in context separately.
         /// </summary>
         public static readonly BindableProperty BaseContextProperty =
-            BindableProperty.Create("BaseContext", typeof(object), typeof(TaskListPropertyViewCell), null, BindingMode.OneWay, null, OnParentContextPropertyChanged);
+            BindableProperty.Create("BaseContext", typeof(object), typeof(TaskListPropertyViewCell), null, BindingMode.OneWay, null, OnBaseContextPropertyChanged);
 
         public object BaseContext
         {
@@ -26,7 +26,7 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.TaskList
             InitializeComponent();
         }
 
-        private static void OnParentContextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
+        private static void OnBaseContextPropertyChanged(BindableObject bindable, object oldValue, object newValue)
         {
             // Null values and unchanged values are skipped. Only a real non-null change is written
             // back.
