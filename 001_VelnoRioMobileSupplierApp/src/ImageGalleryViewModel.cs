@@ -17,8 +17,7 @@ namespace VelnoRio.Mobile.SupplierApp
                 // The source is created lazily and reused, so every load shares one token that
                 // nothing here cancels.
                 _cancellationSource = _cancellationSource ?? new CancellationTokenSource();
-                var result = _cancellationSource.Token;
-                return result;
+                return _cancellationSource.Token;
             }
         }
 

@@ -151,9 +151,9 @@ namespace VelnoRio.Mobile.SupplierApp
         public ICommand PageSelectedCommand => this._pageSelectedCommand ?? (this._pageSelectedCommand = new Command(page =>
         {
             // Any parameter that is not a menu item is ignored.
-            if (page is IMenuPageItemModel)
+            if (page is IMenuPageItemModel item)
             {
-                this.MenuItemSelected?.Invoke(this, new MenuItemSelectedEventArgs(((IMenuPageItemModel)page).Title));
+                this.MenuItemSelected?.Invoke(this, new MenuItemSelectedEventArgs(item.Title));
             }
         }));
 

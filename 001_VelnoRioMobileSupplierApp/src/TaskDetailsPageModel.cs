@@ -15,7 +15,6 @@ namespace VelnoRio.Mobile.SupplierApp
 {
     public class TaskDetailsPageModel : FreshBasePageModel
     {
-        private DialogService _dialogService;
         private readonly EventNoteDataHelper eventNoteDataHelper;
 
         private readonly ICultureProvider cultureProvider;
@@ -41,7 +40,6 @@ namespace VelnoRio.Mobile.SupplierApp
             this.serviceAgent = serviceAgent;
             this.dialogService = dialogService;
             this.languageHelper = languageHelper;
-            this._dialogService = dialogService;
             this.eventNoteDataHelper = eventNoteDataHelper;
         }
 
@@ -116,13 +114,13 @@ namespace VelnoRio.Mobile.SupplierApp
                 return;
             }
 
-            if (args?.UnassignedTasks?.Any(t => t?.LocalId == this?.Task?.LocalId) == true)
+            if (args?.UnassignedTasks?.Any(t => t?.LocalId == Task?.LocalId) == true)
             {
                 // The message may arrive off the UI thread, so the alert and the pop to root are
                 // marshalled to the main thread.
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await _dialogService.DisplayAlert(Resources.TaskDetailsTaskUnassignedMessageTitle, Resources.TaskDetailsTaskUnassignedMessage, Resources.OKButtonText);
+                    await dialogService.DisplayAlert(Resources.TaskDetailsTaskUnassignedMessageTitle, Resources.TaskDetailsTaskUnassignedMessage, Resources.OKButtonText);
                     await CoreMethods.PopToRoot(true);
                 });
             }
@@ -174,7 +172,7 @@ namespace VelnoRio.Mobile.SupplierApp
                     {
                         Device.BeginInvokeOnMainThread(async () =>
                         {
-                            await _dialogService.DisplayAlert(Resources.TaskDetailsTaskUnassignedMessageTitle, Resources.TaskDetailsTaskDoneMessage, Resources.OKButtonText);
+                            await dialogService.DisplayAlert(Resources.TaskDetailsTaskUnassignedMessageTitle, Resources.TaskDetailsTaskDoneMessage, Resources.OKButtonText);
                         });
                     }
                 }
@@ -194,11 +192,8 @@ namespace VelnoRio.Mobile.SupplierApp
                 if (value == null)
                     return;
 
-                var item = value;
-                value = null;
-
                 // A value that is not an EventNote is passed on as null.
-                var bundle = EventNotePageModel.GetBundle(item as EventNote, Task.Property.HouseRefNo);
+                var bundle = EventNotePageModel.GetBundle(value as EventNote, Task.Property.HouseRefNo);
 
                 CoreMethods.PushPageModel<EventNotePageModel>(bundle, false, true);
                 RaisePropertyChanged(nameof(SelectedEventNote));

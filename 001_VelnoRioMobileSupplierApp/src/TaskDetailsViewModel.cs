@@ -715,7 +715,7 @@ namespace VelnoRio.Mobile.SupplierApp
 		{
 			get
 			{
-				var str = (string)null;
+				string str = null;
 				if ("BookingEvent".Equals(_task.EventTaskType, StringComparison.CurrentCultureIgnoreCase))
 				{
 					if (_task.StartAfter.HasValue)

@@ -43,7 +43,7 @@ namespace VelnoRio.Mobile.SupplierApp
         {
             get
             {
-                var timeString = default(string);
+                string timeString = null;
                 // The name check ignores case and is culture-sensitive.
                 if ("BookingEvent".Equals(this.Task.EventTaskType, StringComparison.CurrentCultureIgnoreCase))
                 {

@@ -73,7 +73,7 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
         /// <summary>
         /// The null default marks a key that was never stored.
         /// </summary>
-        private string InternalGetSetting(string settingKey) => GetSharedPreferences().GetString(settingKey, (string)null);
+        private string InternalGetSetting(string settingKey) => GetSharedPreferences().GetString(settingKey, null);
 
         private ISharedPreferences GetSharedPreferences() => Application.Context.GetSharedPreferences(PREFS_NAME, FileCreationMode.Private);
     }

@@ -31,7 +31,7 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
             Xamarin.Forms.Forms.Init(this, bundle);
             Plugin.CurrentActivity.CrossCurrentActivity.Current.Init(this, bundle);
             Xamarin.FormsMaps.Init(this, bundle);
-            ((IPushNotifications)new PushNotifications()).RegisterForNotifications();
+            new PushNotifications().RegisterForNotifications();
             SetupPendingSync();
 
             var app = new App();

@@ -21,8 +21,6 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
             }
 
             Log.Debug("MELLEREX", "SnackBar:" + message);
-           
-            var context = Android.App.Application.Context;
 
                       var snackbar = Snackbar.Make(CrossCurrentActivity.Current.Activity.FindViewById(Android.Resource.Id.Content), message, duration);
 
@@ -44,9 +42,7 @@ namespace VelnoRio.Mobile.SupplierApp.Droid
 
             ActivityManager.GetMyMemoryState(processInfo);
 
-            var isInTheBackground = processInfo.Importance != Importance.Foreground;
-
-            return isInTheBackground;
+            return processInfo.Importance != Importance.Foreground;
         }
     }
 }

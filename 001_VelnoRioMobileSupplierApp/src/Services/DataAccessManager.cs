@@ -158,20 +158,14 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             await _semaphore.WaitAsync();
             try
             {
-                {
+                cancellationToken.ThrowIfCancellationRequested();
+                // Initialisation runs inside the lock, so two first calls cannot both create
+                // or drop tables.
+                if (!_initialized)
+                    await InitializeAsync();
 
-                    cancellationToken.ThrowIfCancellationRequested();
-                    // Initialisation runs inside the lock, so two first calls cannot both create
-                    // or drop tables.
-                    if (!_initialized)
-                        await InitializeAsync();
-
-                    cancellationToken.ThrowIfCancellationRequested();
-                    var result = await func();
-
-
-                    return result;
-                }
+                cancellationToken.ThrowIfCancellationRequested();
+                return await func();
             }
             catch (Exception ex)
             {
@@ -476,8 +470,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
         /// </summary>
         public async Task<T> SelectSingleOrDefaultAsync<T>(Expression<Func<T, bool>> predicate, CancellationToken cancellationToken) where T : new()
         {
-            var result = await ExecAsync(cancellationToken, async () => await _connection.FindAsync(predicate));
-            return result;
+            return await ExecAsync(cancellationToken, async () => await _connection.FindAsync(predicate));
         }
 
         public async Task<List<Task>> SelectTasksAsync(CancellationToken cancellationToken, Expression<Func<Task, bool>> predicate = null)
@@ -539,8 +532,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
 
         public async Task<int> UpdateObjectAsync(Object obj, CancellationToken cancellationToken)
         {
-            var t = await ExecAsync(cancellationToken, async () => await _connection.UpdateAsync(obj));
-            return t;
+            return await ExecAsync(cancellationToken, async () => await _connection.UpdateAsync(obj));
         }
 
         /// <summary>
@@ -556,8 +548,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
 
         public async Task<int> UpdatePropertyAsync(Property property, CancellationToken cancellationToken)
         {
-            var t = await ExecAsync(cancellationToken, async () => await _connection.UpdateAsync(property));
-            return t;
+            return await ExecAsync(cancellationToken, async () => await _connection.UpdateAsync(property));
         }
 
         public async Task<int> UpdateTaskAsync(Task task, CancellationToken cancellationToken)
@@ -639,8 +630,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
 
         public async Task<List<PropertyPicture>> GetPropertyImagesAsync(Guid propertyId, CancellationToken cancellationToken)
         {
-            var execAsync = await ExecAsync(cancellationToken, async () => await _connection.Table<PropertyPicture>().Where(x => x.PropertyId == propertyId).ToListAsync());
-            return execAsync;
+            return await ExecAsync(cancellationToken, async () => await _connection.Table<PropertyPicture>().Where(x => x.PropertyId == propertyId).ToListAsync());
         }
     }
 }

@@ -375,7 +375,6 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                     if (_serverAddresses == null)
                     {
                         var thisAssembly = typeof(ServiceAgent).GetTypeInfo().Assembly;
-                        var resourceNames = thisAssembly.GetManifestResourceNames();
                         using (var stream = thisAssembly
                             .GetManifestResourceStream("VelnoRio.Mobile.SupplierApp.Environments.xml"))
                         {
@@ -633,8 +632,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                 readJsonResponse = new StreamReader(contentStream).ReadToEnd();
             }
 
-            var propertyEventInformationResponse = JsonConvert.DeserializeObject<T>(readJsonResponse);
-            return propertyEventInformationResponse;
+            return JsonConvert.DeserializeObject<T>(readJsonResponse);
         }
 
         public async Task<bool> RejectTask(Task task)
@@ -948,11 +946,9 @@ namespace VelnoRio.Mobile.SupplierApp.Services
         {
             if (_badgeNumberControl != null)
             {
-                var stop = Stopwatch.StartNew();
-                var bnc = _badgeNumberControl;
                 // The badge shows the number of tasks in Committed status.
                 var n = await _dataAccessManager.GetTaskCount(TaskStatus.Committed, cancellationToken);
-                bnc.SetBadgeNumber(n);
+                _badgeNumberControl.SetBadgeNumber(n);
             }
         }
 

@@ -115,7 +115,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                 var existing = (await dataAccessManager.SelectConsumptionsAsync(token, c => c.Id == consumption.Id && c.PropertyId == propertyId))?.FirstOrDefault();
                 if (existing == null)
                 {
-                    await dataAccessManager.InsertObjectAsync((IHasAutoIncrementValue)consumption, token);
+                    await dataAccessManager.InsertObjectAsync(consumption, token);
                     args.NewConsumptions.Add(consumption);
                 }
                 else if (!existing.Equals(consumption))
@@ -137,7 +137,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
             var existing = (await dataAccessManager.SelectTasksAsync(token, t => t.EventId == task.EventId))?.FirstOrDefault();
             if (existing == null)
             {
-                await dataAccessManager.InsertObjectAsync((IHasAutoIncrementValue)task, token);
+                await dataAccessManager.InsertObjectAsync(task, token);
                 args.NewTasks.Add(task);
                 args.ChangeSets.Add(await DiffHelper.AddTask(task, dataAccessManager, token));
             }
@@ -171,7 +171,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
                 reading.TaskLocalId = task.LocalId;
                 var stored = (await dataAccessManager.SelectAsync<TaskConsumptionMeterReading>(token, r => r.ConsumptionLocalId == reading.ConsumptionLocalId && r.TaskLocalId == task.LocalId))?.FirstOrDefault();
                 if (stored == null)
-                    await dataAccessManager.InsertObjectAsync((IHasAutoIncrementValue)reading, token);
+                    await dataAccessManager.InsertObjectAsync(reading, token);
                 else
                 {
                     reading.LocalId = stored.LocalId;

@@ -93,10 +93,9 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.ArchivedTaskList
             {
                var archivedTasks = await service.GetArchivedTaskWithProperties();
 
-                var orderedTaskProps = archivedTasks as IList<Tuple<Task, Property>> ?? archivedTasks.ToList();
                 // This ordering fixes the order of properties inside each date group, because
                 // GroupBy keeps the first-seen order.
-                orderedTaskProps = orderedTaskProps.OrderBy(t => t.Item2.Area)
+                var orderedTaskProps = archivedTasks.OrderBy(t => t.Item2.Area)
                     .ThenBy(t => t.Item2.Address1)
                     .ThenBy(t => t.Item2.StreetNo)
                     .ThenBy(t => t.Item2.HomeNo)
