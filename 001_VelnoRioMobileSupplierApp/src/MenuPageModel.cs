@@ -33,7 +33,7 @@ namespace VelnoRio.Mobile.SupplierApp
 
             // Both subscriptions are keyed on ServiceAgent as sender, so messages sent under any
             // other sender type never reach this page model.
-            MessagingCenter.Subscribe<ServiceAgent>(this, "LoggedOut", async sa => await this.OpenLoginPage());
+            MessagingCenter.Subscribe<ServiceAgent>(this, ServiceAgent.LoggedOutMessage, async sa => await this.OpenLoginPage());
             MessagingCenter.Subscribe<ServiceAgent>(this, ServiceAgent.ReloginMessage, async sa => await this.OpenReLoginPage());
         }
 

@@ -115,7 +115,7 @@ namespace VelnoRio.Mobile.SupplierApp
             if (string.IsNullOrEmpty(this._property.KeyBoxCode))
                 return string.Empty;
 
-            return $"{Resources.ResourceManager.GetString("Keybox", Resources.Culture)} {this._property.KeyBoxCode}";
+            return $"{Resources.Keybox} {this._property.KeyBoxCode}";
         }
 
         private Command acceptAllTasksCommand;

@@ -74,8 +74,8 @@ namespace VelnoRio.Mobile.SupplierApp
             
             // Subscribing after the loads means an event note update or a synchronization that
             // arrives during loading is not handled for this page.
-            MessagingCenter.Subscribe<EventNoteService>(this, "eventNoteUpdated", EventNoteUpdated);
-            MessagingCenter.Subscribe<ServiceAgent, SynchronizationDoneMessageArgs>(this, "SynchronizationDone", SynchronizationDone);
+            MessagingCenter.Subscribe<EventNoteService>(this, EventNoteService.EventNoteUpdatedMessage, EventNoteUpdated);
+            MessagingCenter.Subscribe<ServiceAgent, SynchronizationDoneMessageArgs>(this, ServiceAgent.SynchronizationDoneMessage, SynchronizationDone);
             PageWasPopped += PageWasPoppedHandler;
 
             CurrentPage.ForceLayout();
@@ -87,8 +87,8 @@ namespace VelnoRio.Mobile.SupplierApp
         /// </summary>
         private void PageWasPoppedHandler(object sender, EventArgs eventArgs)
         {
-            MessagingCenter.Unsubscribe<EventNoteService>(this, "eventNoteUpdated");
-            MessagingCenter.Unsubscribe<ServiceAgent, SynchronizationDoneMessageArgs>(this, "SynchronizationDone");
+            MessagingCenter.Unsubscribe<EventNoteService>(this, EventNoteService.EventNoteUpdatedMessage);
+            MessagingCenter.Unsubscribe<ServiceAgent, SynchronizationDoneMessageArgs>(this, ServiceAgent.SynchronizationDoneMessage);
             Task?.StopTaskStatusUpdates();
         }
 

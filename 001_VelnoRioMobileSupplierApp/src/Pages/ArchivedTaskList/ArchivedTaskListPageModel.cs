@@ -52,8 +52,8 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.ArchivedTaskList
 
             
             // Clears the list on logout and reloads only when an archive sync reports changes.
-            Xamarin.Forms.MessagingCenter.Subscribe<ServiceAgent>(this, "LoggedOut", LoggedOut);
-            Xamarin.Forms.MessagingCenter.Subscribe<ServiceAgent, SynchronizationDoneMessageArgs>(this, "SynchronizationOfArchiveDone", LoadArchiveDone);
+            Xamarin.Forms.MessagingCenter.Subscribe<ServiceAgent>(this, ServiceAgent.LoggedOutMessage, LoggedOut);
+            Xamarin.Forms.MessagingCenter.Subscribe<ServiceAgent, SynchronizationDoneMessageArgs>(this, ServiceAgent.SynchronizationOfArchiveDoneMessage, LoadArchiveDone);
 
 
         }

@@ -109,10 +109,10 @@ namespace VelnoRio.Mobile.SupplierApp.Pages.TaskList
         public TaskListPageModel(DialogService dialogService, LanguageHelper languageHelper, TaskService taskService) : base(dialogService, taskService.GetServiceAgent)
         {
             this.taskService = taskService;
-            MessagingCenter.Subscribe<ServiceAgent, Task>(this, "TaskUpdatedMessages", TaskUpdated);
-            MessagingCenter.Subscribe<ServiceAgent, LoggedInMessageArgs>(this, "LoggedIn", LoggedIn);
-            MessagingCenter.Subscribe<ServiceAgent>(this, "LoggedOut", LoggedOut);
-            MessagingCenter.Subscribe<ServiceAgent, SynchronizationDoneMessageArgs>(this, "SynchronizationDone", SynchronizationDone);
+            MessagingCenter.Subscribe<ServiceAgent, Task>(this, ServiceAgent.TaskUpdatedMessages, TaskUpdated);
+            MessagingCenter.Subscribe<ServiceAgent, LoggedInMessageArgs>(this, ServiceAgent.LoggedInMessage, LoggedIn);
+            MessagingCenter.Subscribe<ServiceAgent>(this, ServiceAgent.LoggedOutMessage, LoggedOut);
+            MessagingCenter.Subscribe<ServiceAgent, SynchronizationDoneMessageArgs>(this, ServiceAgent.SynchronizationDoneMessage, SynchronizationDone);
         }
 
         private void TaskUpdated(ServiceAgent service, Task task)
