@@ -27,7 +27,7 @@ namespace VelnoRio.Mobile.SupplierApp.Services
 
         private bool _initialized;
         /// <summary>
-        /// Never set to true in the shown code, so the table dump in ExecAsync's finally block does
+        /// Nothing sets this to true, so the table dump in ExecAsync's finally block does
         /// not run unless this flag is changed.
         /// </summary>
         private bool _writeTableToLog;
